@@ -73,7 +73,7 @@ namespace System.DirectoryServices.AccountManagement {
         }
 
         public IEnumerable<Principal> GetGroups(PrincipalContext context) {
-            return context.All().OfType<GroupPrincipal>().Where(o => o.GetMembers().Any(m => m.Name == Name)).ToList();
+            return context.All().OfType<GroupPrincipal>().Where(IsMemberOf).ToList();
         }
 
         public bool IsMemberOf(GroupPrincipal group) {
