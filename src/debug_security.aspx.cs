@@ -35,7 +35,7 @@ public class debug_security : BasePage, System.Web.SessionState.IRequiresSession
 
     protected override void OnInit(System.EventArgs e) {
 
-        base.CheckUser = false;
+        base.CheckUser = true;
         base.OnInit(e);
 
     }
@@ -196,7 +196,7 @@ public class debug_security : BasePage, System.Web.SessionState.IRequiresSession
 
             _sb.AppendLine("++GROUPS: " + ((ctx != null) ? "context filtered" : "all"));
 
-            if (ctx == null) {
+            if (user != null) {
                 bool _flag;
                 foreach (Principal _group in (ctx == null ? user.GetGroups() : user.GetGroups(ctx))) {
                     _flag = !(_group.Context == null);

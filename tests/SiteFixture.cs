@@ -36,11 +36,11 @@ public class SiteFixture : IDisposable {
 
     }
 
-    // a request of CORP\user through the Windows sign-in, a form post of __EVENTTARGET when one is given
+    // a request of CORP\user through the Windows sign-in (an empty user is not signed in), a form post of __EVENTTARGET when one is given
     public HttpResponseMessage Send(string user, string path, string eventTarget = null) {
 
         HttpRequestMessage _request = new HttpRequestMessage(eventTarget == null ? HttpMethod.Get : HttpMethod.Post, Url + path);
-        _request.Headers.Authorization = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(Encoding.UTF8.GetBytes(string.Format("CORP\\{0}:", user))));
+        _request.Headers.Authorization = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(Encoding.UTF8.GetBytes(string.Format(user == "" ? ":" : "CORP\\{0}:", user))));
         if (eventTarget != null) {
             _request.Content = new StringContent("__EVENTTARGET=" + eventTarget, Encoding.UTF8, "application/x-www-form-urlencoded");
         }

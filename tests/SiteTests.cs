@@ -99,6 +99,7 @@ public class SiteTests : IClassFixture<SiteFixture> {
         Assert.Contains("Identity Authentication Type : Negotiate", _html);
         Assert.Contains("User Principal - I : carol | CORP | dc1.corp.example\n++GROUPS: all\n --&gt; n: Editors | cn: CORP | cs: dc1.corp.example\n --&gt; n: Staff", _html);
         Assert.Contains("User Principal - I : *Not Available", page("zed", "/debug/security.aspx"));
+        Assert.Equal("/home/default.html", location("", "/debug/security.aspx?IsShowGroups=1"));
 
     }
 
