@@ -214,14 +214,14 @@ public class debug_Default : BasePage, System.Web.SessionState.IRequiresSessionS
 
     private string getMemberStr(GroupPrincipal group, bool isRecursive) {
         string _memberStr = "";
-        bool _notFirst = true;
+        bool _isFirst = true;
 
         foreach (Principal _member in (isRecursive ? group.GetMembers(isRecursive) : group.GetMembers())) {
 
-            if (!_notFirst) {
+            if (!_isFirst) {
                 _memberStr += " | ";
             } else {
-                _notFirst = false;
+                _isFirst = false;
             }
 
             _memberStr += string.Format("{0}", CSecurity.GetActiveDirectoryUsername(_member));

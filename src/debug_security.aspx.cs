@@ -197,10 +197,10 @@ public class debug_security : BasePage, System.Web.SessionState.IRequiresSession
             _sb.AppendLine("++GROUPS: " + ((ctx != null) ? "context filtered" : "all"));
 
             if (user != null) {
-                bool _flag;
+                bool _hasContext;
                 foreach (Principal _group in (ctx == null ? user.GetGroups() : user.GetGroups(ctx))) {
-                    _flag = !(_group.Context == null);
-                    _sb.AppendLine(string.Format(" --> n: {0} | cn: {1} | cs: {2}", _group.ToString(), (_flag ? _group.Context.Name : "NA"), (_flag ? _group.Context.ConnectedServer : "NA")));
+                    _hasContext = !(_group.Context == null);
+                    _sb.AppendLine(string.Format(" --> n: {0} | cn: {1} | cs: {2}", _group.ToString(), (_hasContext ? _group.Context.Name : "NA"), (_hasContext ? _group.Context.ConnectedServer : "NA")));
                 }
             }
 
