@@ -153,7 +153,6 @@ public class debug_Default : BasePage, System.Web.SessionState.IRequiresSessionS
                                 _strTmp += Environment.NewLine;
                                 if (_userPrincipal != null) {
                                     try {
-                                        _isMember = false;
                                         _isMember = _userPrincipal.IsMemberOf(_principalGrp);
                                         _strTmp += "Is Current User Member? - " + (_isMember ? "YES" : "NO");
                                     } catch (System.Exception) {}

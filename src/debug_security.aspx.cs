@@ -65,7 +65,7 @@ public class debug_security : BasePage, System.Web.SessionState.IRequiresSession
                 System.Text.StringBuilder _sbResults = new System.Text.StringBuilder();
                 _sbResults.Append("<ul>");
 
-                bool _hasContextIdentity = !(Context.User == null);
+                bool _hasContextIdentity = Context.User != null;
                 _dic.Add("Has Context Identity?", _hasContextIdentity ? "Yes" : "No");
 
                 if (_hasContextIdentity && Context.User.Identity != null) {
@@ -199,7 +199,7 @@ public class debug_security : BasePage, System.Web.SessionState.IRequiresSession
             if (user != null) {
                 bool _hasContext;
                 foreach (Principal _group in (ctx == null ? user.GetGroups() : user.GetGroups(ctx))) {
-                    _hasContext = !(_group.Context == null);
+                    _hasContext = _group.Context != null;
                     _sb.AppendLine(string.Format(" --> n: {0} | cn: {1} | cs: {2}", _group.ToString(), (_hasContext ? _group.Context.Name : "NA"), (_hasContext ? _group.Context.ConnectedServer : "NA")));
                 }
             }
